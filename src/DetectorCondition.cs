@@ -38,6 +38,11 @@ namespace NORVOLOR.Mustang.Interlocking
         /// </summary>
         private static DomainParticipant participantInstance;
 
+        /// <summary>
+        /// Guards the create in ParticipantInstance, so only one participant is ever made.
+        /// </summary>
+        private static readonly object participantLock = new object();
+
         private readonly IPublisher<DetectorCondition> conditionPublisher;
 
         private readonly ISubscriber<DetectorCondition> conditionSubscriber;
@@ -53,14 +58,15 @@ namespace NORVOLOR.Mustang.Interlocking
         {
             get
             {
-                // The lazy create is not locked, so two threads reaching it at once could each
-                // create a participant.
-                if (participantInstance == null)
+                lock (participantLock)
                 {
-                    participantInstance = DomainParticipant.CreateParticipant("NORVOLOR.Mustang.Interlocking");
-                }
+                    if (participantInstance == null)
+                    {
+                        participantInstance = DomainParticipant.CreateParticipant("NORVOLOR.Mustang.Interlocking");
+                    }
 
-                return participantInstance;
+                    return participantInstance;
+                }
             }
         }
 

@@ -112,6 +112,7 @@ namespace NORVOLOR.Mustang.Interlocking
         public IDetectorCondition AddDetectorCondition(string detectorId)
         {
             IDetectorCondition detectorCondition = null;
+            bool detectorsChanged = false;
 
             lock (this.syncLock)
             {
@@ -122,6 +123,7 @@ namespace NORVOLOR.Mustang.Interlocking
                 {
                     detectorCondition = new DetectorCondition(detectorId);
                     this.currentDetectors.Add(detectorCondition);
+                    detectorsChanged = true;
                     // Publishes the complete id list, not just the new id, since receivers replace
                     // their list with it.
                     this.idPublisher.Publish(
@@ -129,9 +131,7 @@ namespace NORVOLOR.Mustang.Interlocking
                 }
             }
 
-            // detectorCondition is never null here, so the event is raised even when the id was
-            // already known.
-            if (detectorCondition != null)
+            if (detectorsChanged)
             {
                 this.DetectorsChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -168,10 +168,6 @@ namespace NORVOLOR.Mustang.Interlocking
 
         public void Dispose()
         {
-            // The participant is disposed before the publisher and subscriber it handed out.
-            this.domainParticipant?.Dispose();
-            this.domainParticipant = null;
-
             this.idPublisher?.Dispose();
             this.idPublisher = null;
 
@@ -181,6 +177,9 @@ namespace NORVOLOR.Mustang.Interlocking
                 this.idSubscriber.Dispose();
                 this.idSubscriber = null;
             }
+
+            this.domainParticipant?.Dispose();
+            this.domainParticipant = null;
         }
 
         #endregion Public Methods

@@ -22,6 +22,11 @@ namespace NORVOLOR.Mustang.Interlocking
         /// </summary>
         private static DomainParticipant participantInstance;
 
+        /// <summary>
+        /// Guards the create in ParticipantInstance, so only one participant is ever made.
+        /// </summary>
+        private static readonly object participantLock = new object();
+
         private readonly IPublisher<PubSubCondition> conditionPublisher;
 
         private readonly ISubscriber<PubSubCondition> conditionSubscriber;
@@ -39,12 +44,15 @@ namespace NORVOLOR.Mustang.Interlocking
         {
             get
             {
-                if (participantInstance == null)
+                lock (participantLock)
                 {
-                    participantInstance = DomainParticipant.CreateParticipant("NORVOLOR.Mustang.Interlocking");
-                }
+                    if (participantInstance == null)
+                    {
+                        participantInstance = DomainParticipant.CreateParticipant("NORVOLOR.Mustang.Interlocking");
+                    }
 
-                return participantInstance;
+                    return participantInstance;
+                }
             }
         }
 

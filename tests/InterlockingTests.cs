@@ -27,6 +27,7 @@ namespace NORVOLOR.Mustang.Interlocking.Tests
 
             Assert.Same(detector, manager.AddDetectorCondition("Add.D1"));
             Assert.Single(manager.Detectors);
+            Assert.Equal(1, changes);
         }
 
         [Fact]
