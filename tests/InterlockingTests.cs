@@ -3,7 +3,6 @@
 
 namespace NORVOLOR.Mustang.Interlocking.Tests
 {
-    using System;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Linq;
