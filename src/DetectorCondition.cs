@@ -1,5 +1,6 @@
 namespace NORVOLOR.Mustang.Interlocking
 {
+    using System;
     using System.ComponentModel;
     using System.Runtime.CompilerServices;
     using NORVOLOR.Mustang.PubSub.Domain;
@@ -10,7 +11,7 @@ namespace NORVOLOR.Mustang.Interlocking
     /// <summary>
     /// A detector condition representation.
     /// </summary>
-    public class DetectorCondition : IDetectorCondition
+    public class DetectorCondition : IDetectorCondition, IDisposable
     {
         #region Fields
 
@@ -133,6 +134,21 @@ namespace NORVOLOR.Mustang.Interlocking
             this.conditionPublisher = ParticipantInstance.GetPublisher<DetectorCondition>(this.detectorId);
             this.conditionSubscriber = ParticipantInstance.GetSubscriber<DetectorCondition>(this.detectorId);
             this.conditionSubscriber.SampleArrived += this.OnConditionSampleArrived;
+        }
+
+        /// <summary>
+        /// Stops hearing and publishing on the detector's topic, and releases the linked condition.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.conditionSubscriber != null)
+            {
+                this.conditionSubscriber.SampleArrived -= this.OnConditionSampleArrived;
+                this.conditionSubscriber.Dispose();
+            }
+
+            this.conditionPublisher?.Dispose();
+            (this.interlockCondition as IDisposable)?.Dispose();
         }
 
         private void OnConditionSampleArrived(object sender, ITopicSample<DetectorCondition> e)

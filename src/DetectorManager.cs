@@ -86,10 +86,14 @@ namespace NORVOLOR.Mustang.Interlocking
                     }
                 }
 
-                if (this.currentDetectors.RemoveAll(d => !sample.Sample.Contains(d.DetectorId)) > 0)
+                var dropped = this.currentDetectors.FindAll(d => !sample.Sample.Contains(d.DetectorId));
+
+                if (this.currentDetectors.RemoveAll(dropped.Contains) > 0)
                 {
                     detectorsChanged = true;
                 }
+
+                dropped.ForEach(d => (d as IDisposable)?.Dispose());
             }
 
             // Raised outside the lock so handlers can read Detectors or call back into the
@@ -154,6 +158,7 @@ namespace NORVOLOR.Mustang.Interlocking
                 if (detectorCondition != null)
                 {
                     this.currentDetectors.Remove(detectorCondition);
+                    (detectorCondition as IDisposable)?.Dispose();
                     // Publishing the shortened list makes other managers drop this id as well.
                     this.idPublisher.Publish(
                         this.currentDetectors.Select(d => d.DetectorId).ToList());

@@ -12,7 +12,7 @@ namespace NORVOLOR.Mustang.Interlocking
     /// One interlock condition whose state is shared by name across processes on the topic with
     /// that name.
     /// </summary>
-    public class PubSubCondition : ICondition
+    public class PubSubCondition : ICondition, IDisposable
     {
         #region Fields
 
@@ -113,6 +113,20 @@ namespace NORVOLOR.Mustang.Interlocking
             : this(copy.Name, copy.ConditionId)
         {
             this.currentState = copy.CurrentState;
+        }
+
+        /// <summary>
+        /// Stops hearing and publishing on the condition's topic.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.conditionSubscriber != null)
+            {
+                this.conditionSubscriber.SampleArrived -= this.OnConditionSampleArrived;
+                this.conditionSubscriber.Dispose();
+            }
+
+            this.conditionPublisher?.Dispose();
         }
 
         /// <summary>
