@@ -129,7 +129,7 @@ namespace NORVOLOR.Mustang.Interlocking
             this.detectorId = detectorId;
             // A fresh Guid per instance, so two processes tracking the same detector hold
             // conditions with different ConditionId values but a shared Name topic.
-            this.interlockCondition = new PubSubCondition(conditionName, System.Guid.NewGuid());
+            this.interlockCondition = new PubSubCondition(conditionName, Guid.NewGuid());
 
             this.conditionPublisher = ParticipantInstance.GetPublisher<DetectorCondition>(this.detectorId);
             this.conditionSubscriber = ParticipantInstance.GetSubscriber<DetectorCondition>(this.detectorId);

@@ -95,7 +95,7 @@ namespace NORVOLOR.Mustang.Interlocking
         {
         }
 
-        public PubSubCondition(string name, System.Guid id)
+        public PubSubCondition(string name, Guid id)
         {
             this.Name = name;
             this.ConditionId = id;
